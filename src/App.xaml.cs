@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using DevExpress.Utils;
 using DevExpress.Xpf.Grid;
 using Ixrero.Lesen.Data;
 using Ixrero.Lesen.Features;

@@ -4,12 +4,12 @@ using System.Linq;
 
 namespace Ixrero.Lesen.Utils
 {
-    public class DataSetHelper
+    public static class DataSetHelper
     {
         /// <summary>
         /// Returns "Kind" for null. The space is added only when both names are non-empty.
         /// </summary>
-        public static string GetFullName(Data.SQLiteDataSet.ChildRow child)
+        public static string GetFullName(this Data.SQLiteDataSet.ChildRow child)
         {
             if (child == null)
             {
@@ -18,7 +18,7 @@ namespace Ixrero.Lesen.Utils
 
             return string.Format("{0}{1}{2}", child.FirstName, string.IsNullOrEmpty(child.FirstName) || string.IsNullOrEmpty(child.LastName) ? string.Empty : " ", child.LastName);
         }
-        public static string GetFullName(Ixrero.Lesen.Data.SQLiteDataSet.WordListRow wordList)
+        public static string GetFullName(this Ixrero.Lesen.Data.SQLiteDataSet.WordListRow wordList)
         {
             // Word lists without a Fibel reference are prefixed with the resource text instead of
             // a Fibel name.

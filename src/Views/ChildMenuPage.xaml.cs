@@ -33,6 +33,18 @@ namespace Ixrero.Lesen.Views
 
         private SQLiteDataSet.ChildRow lastSelectedRow;
         private long lastSelectedObjId;
+
+        public ChildMenuPage()
+        {
+            InitializeComponent();
+            dataProvider = DataProviderSQLite.GetInstance();
+            // The grid shows the Child table as DataRowViews, in the table's row order.
+            gcChildren.ItemsSource = dataProvider.IxreroDataSet.Child;
+            gcChildren.SelectedItemChanged += gcChildren_SelectedItemChanged;
+
+            Loaded += Page_Loaded;
+        }
+
         #region Page Event handlers
 
         private void Page_Loaded(object sender, RoutedEventArgs e)
@@ -192,6 +204,7 @@ namespace Ixrero.Lesen.Views
 
         private void Button_Click_Exam(object sender, RoutedEventArgs e)
         {
+            NavigateToExamSummary();
         }
 
         private void Button_Click_Analysis(object sender, RoutedEventArgs e)

@@ -489,7 +489,7 @@ namespace Ixrero.Lesen.Views
             }
             // Children pointing at this primer are detached before it is deleted. Its word lists
             // are only logged here.
-            this.dataProvider.IxreroDataSet.Child.Where(c => c.This2Fibel == this.Fibel.ObjId).ToList().ForEach(c => c.SetThis2FibelNull());
+            this.dataProvider.IxreroDataSet.Child.Where(c => !c.IsThis2FibelNull() && c.This2Fibel == this.Fibel.ObjId).ToList().ForEach(c => c.SetThis2FibelNull());
             this.Fibel.Delete();
 
             this.dataProvider.Update();

@@ -3,7 +3,6 @@ namespace Ixrero.Lesen.Views {
     using System.Collections.Generic;
     using System.Data;
     using System.Data.SQLite;
-    using System.Drawing;
     using System.IO;
     using System.IO.Compression;
     using System.Linq;

@@ -1,6 +1,5 @@
 using Ixrero.Lesen.Data;
 using Ixrero.Lesen.Domain;
-using Ixrero.Lesen.Models;
 using Ixrero.Lesen.Utils;
 using log4net;
 using System;

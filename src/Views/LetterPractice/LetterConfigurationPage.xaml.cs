@@ -6,7 +6,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using DevExpress.Xpf.Editors.Helpers;
 using Ixrero.Lesen.Data;
-using Ixrero.Lesen.Data.SQLiteDataSet;
+using static Ixrero.Lesen.Data.SQLiteDataSet;
 using Ixrero.Lesen.Utils;
 using log4net;
 using Settings = Ixrero.Lesen.Properties.Settings;
@@ -78,7 +78,7 @@ namespace Ixrero.Lesen.Views.LetterPractice
       // Discards unsaved changes to the child rows before leaving without saving.
       dataProvider.IxreroDataSet.Child.RejectChanges();
       if (NavigationService != null)
-        NavigationService.Navigate(new MainMenu.MainMenuPage());
+        NavigationService.Navigate(new MainMenuPage());
     }
 
     private void Button_Click_Back(object sender, RoutedEventArgs e)

@@ -7,7 +7,7 @@ using DevExpress.Xpf.Editors;
 using DevExpress.Xpf.LayoutControl;
 using log4net;
 using Ixrero.Lesen.Data;
-using Ixrero.Lesen.Data.SQLiteDataSet;
+using static Ixrero.Lesen.Data.SQLiteDataSet;
 using Ixrero.Lesen.Domain;
 using Ixrero.Lesen.Utils;
 using System;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ixrero.Lesen.Data;
-using Ixrero.Lesen.Data.SQLiteDataSet;
+using static Ixrero.Lesen.Data.SQLiteDataSet;
 using Ixrero.Lesen.Domain;
 using Ixrero.Lesen.Utils;
 using log4net;
