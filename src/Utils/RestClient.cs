@@ -64,8 +64,8 @@ namespace Ixrero.Lesen.Utils
 
             // Both clients share one handler, so the proxy and credential setup above applies to
             // each of them.
-            this.firebaseClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri("https://your-firebase-app.firebaseio.com/") };
-            this.ixreroClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri("https://forum.reading-app.example/firebase/") };
+            this.firebaseClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Properties.Settings.Default.FirebaseUrl) };
+            this.ixreroClient = new HttpClient(httpClientHandler) { BaseAddress = new Uri(Properties.Settings.Default.TokenServerUrl) };
         }
 
         #endregion
