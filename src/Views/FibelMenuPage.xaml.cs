@@ -319,7 +319,7 @@ namespace Ixrero.Lesen.Views
                         dataProvider.Update();
                     }
 
-                    var examPage = new ExamPage { Fibel = fibel };
+                    var examPage = new ExamPage { Child = Child, Fibel = fibel };
                     if (NavigationService != null)
                     {
                         NavigationService.Navigate(examPage);

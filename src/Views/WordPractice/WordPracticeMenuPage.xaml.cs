@@ -29,6 +29,12 @@ namespace Ixrero.Lesen.Views.WordPractice
         private readonly DataProviderSQLite dataProvider;
 
         /// <summary>
+        /// The XAML tiles captured on the first load. They serve as style templates for tiles added
+        /// beyond the declared ones.
+        /// </summary>
+        private List<CheckedTile> initialTileList;
+
+        /// <summary>
         /// Gets or sets the child, whose word lists the user should select.
         /// </summary>
         public SQLiteDataSet.ChildRow Child { get; set; }
@@ -114,6 +120,11 @@ namespace Ixrero.Lesen.Views.WordPractice
             btnBack.Visibility = BackButtonVisible ? Visibility.Visible : Visibility.Hidden;
 
             var tileList = GetTileList();
+            if (initialTileList == null)
+            {
+                initialTileList = GetTileList();
+            }
+
             foreach (var tile in tileList)
             {
                 // Both handlers are removed before one is re-added. Loaded fires again each time
@@ -330,10 +341,9 @@ namespace Ixrero.Lesen.Views.WordPractice
                 return;
             }
 
-            // The style is copied from an existing tile. This needs tileList to hold at least 17
-            // tiles so the index is in range. For example, i = 18 copies index 1 and i = 20 copies
-            // index 3.
-            var sampleTile = tileList[(i + 1) % 18];
+            // The style is copied from one of the 18 XAML tiles. For example, i = 18 copies index 1
+            // and i = 20 copies index 3.
+            var sampleTile = initialTileList[(i + 1) % 18];
 
             var newTile = new CheckedTile
             {
