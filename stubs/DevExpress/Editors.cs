@@ -233,7 +233,8 @@ namespace DevExpress.Xpf.Editors
 
         public decimal Value
         {
-            get { return (decimal)EditValue; }
+            // Text still being typed counts, as the pages read Value on a tile's click.
+            get { if (textBox.IsKeyboardFocused) Commit(); return (decimal)EditValue; }
             set { EditValue = value; }
         }
 

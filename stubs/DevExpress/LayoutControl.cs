@@ -16,7 +16,7 @@ namespace DevExpress.Xpf.LayoutControl
     /// <summary>
     /// Lays its children out one after another in lines (rows when Horizontal), starting a new
     /// line when the next child does not fit or has IsFlowBreak set. With AllowItemMoving the user
-    /// drags a child to another place.
+    /// drags a child to another place. Lines beyond its size are reached with the mouse wheel.
     /// </summary>
     public class FlowLayoutControl : Panel
     {
@@ -34,6 +34,12 @@ namespace DevExpress.Xpf.LayoutControl
         private Point dragStart;
         private int dragStartIndex;
         private bool dragging;
+        private double scrollOffset, lineExtent;
+
+        public FlowLayoutControl()
+        {
+            ClipToBounds = true;
+        }
 
         public Orientation Orientation
         {
@@ -132,17 +138,29 @@ namespace DevExpress.Xpf.LayoutControl
                 }
                 if (header != null)
                 {
-                    if (arrange) headers.Add(new KeyValuePair<string, Point>(header.ToString(), horizontal ? new Point(0, v) : new Point(v, 0)));
+                    if (arrange) headers.Add(new KeyValuePair<string, Point>(header.ToString(), horizontal ? new Point(0, v - scrollOffset) : new Point(v - scrollOffset, 0)));
                     v += HeaderSpace;
                 }
-                if (arrange) child.Arrange(horizontal ? new Rect(pos, v, du, dv) : new Rect(v, pos, dv, du));
+                if (arrange) child.Arrange(horizontal ? new Rect(pos, v - scrollOffset, du, dv) : new Rect(v - scrollOffset, pos, dv, du));
                 u = pos + du;
                 lineSize = Math.Max(lineSize, dv);
                 extent = Math.Max(extent, u);
                 inLine++;
             }
             v += lineSize;
+            lineExtent = v;
             return horizontal ? new Size(extent, v) : new Size(v, extent);
+        }
+
+        protected override void OnMouseWheel(MouseWheelEventArgs e)
+        {
+            base.OnMouseWheel(e);
+            var viewport = Orientation == Orientation.Horizontal ? RenderSize.Height : RenderSize.Width;
+            var offset = Math.Max(0, Math.Min(scrollOffset - e.Delta, lineExtent - viewport));
+            if (offset == scrollOffset) return;
+            scrollOffset = offset;
+            InvalidateArrange();
+            e.Handled = true;
         }
 
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
