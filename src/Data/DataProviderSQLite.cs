@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Ixrero.Lesen.Data.SQLiteDataSetTableAdapters;
 using log4net;
