@@ -204,6 +204,7 @@ namespace Ixrero.Lesen.Views
                 Cursor = template.Cursor,
                 VerticalContentAlignment = template.VerticalContentAlignment,
                 Padding = template.Padding,
+                ContextMenu = template.ContextMenu,
                 Content = new StackPanel(),
                 Tag = -1L
             };

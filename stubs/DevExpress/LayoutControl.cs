@@ -242,7 +242,10 @@ namespace DevExpress.Xpf.LayoutControl
         }
     }
 
-    /// <summary>A FlowLayoutControl of tiles, which can be grouped under headers.</summary>
+    /// <summary>
+    /// A FlowLayoutControl of tiles, which can be grouped under headers. Its tiles can be moved
+    /// unless AllowItemMoving is set False.
+    /// </summary>
     public class TileLayoutControl : FlowLayoutControl
     {
         public static readonly DependencyProperty GroupHeaderProperty = DependencyProperty.RegisterAttached(
@@ -258,6 +261,11 @@ namespace DevExpress.Xpf.LayoutControl
         public static void SetGroupHeader(UIElement element, object value)
         {
             element.SetValue(GroupHeaderProperty, value);
+        }
+
+        public TileLayoutControl()
+        {
+            AllowItemMoving = true;
         }
 
         /// <summary>Raised after the user has dragged a tile to another place (old and new index).</summary>

@@ -354,6 +354,7 @@ namespace Ixrero.Lesen.Views.WordPractice
                 Cursor = sampleTile.Cursor,
                 VerticalContentAlignment = sampleTile.VerticalContentAlignment,
                 Padding = sampleTile.Padding,
+                ContextMenu = sampleTile.ContextMenu,
                 Content = new StackPanel(),
                 Tag = -1L
             };
