@@ -67,9 +67,10 @@ namespace Ixrero.Lesen.Views
                 this.UpdateUi(this.Fibel);
             }
 
-            // Import is offered only for a new primer, and export only for an existing one.
+            // Import is offered only for a new primer, export and word lists only for an existing one.
             btnImport.Visibility = this.Fibel != null ? Visibility.Hidden : Visibility.Visible;
             btnExport.Visibility = this.Fibel == null ? Visibility.Hidden : Visibility.Visible;
+            btnCreateWordList.Visibility = this.Fibel == null ? Visibility.Hidden : Visibility.Visible;
         }
 
         private void UpdateUi(Data.SQLiteDataSet.FibelRow fibelRow)
