@@ -108,9 +108,6 @@ namespace Ixrero.Lesen.Views
     public PracticeResultPage()
     {
       InitializeComponent();
-      // Saves the comment also when the application shuts down while this page is shown, not only
-      // when the page unloads.
-      this.Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
       Unloaded += PracticeResultPage_Unloaded;
       Loaded += PracticeResultPage_Loaded;
     }
@@ -132,6 +129,7 @@ namespace Ixrero.Lesen.Views
     /// <param name="e"></param>
     private void PracticeResultPage_Unloaded(object sender, RoutedEventArgs e)
     {
+      this.Dispatcher.ShutdownStarted -= Dispatcher_ShutdownStarted;
       SaveComment();
     }
 
@@ -143,6 +141,9 @@ namespace Ixrero.Lesen.Views
     private void PracticeResultPage_Loaded(object sender, RoutedEventArgs e)
     {
       Log.Debug("PracticeResultPage loaded.");
+      // Saves the comment also when the application shuts down while this page is shown, not only
+      // when the page unloads.
+      this.Dispatcher.ShutdownStarted += Dispatcher_ShutdownStarted;
       lblPracticeTime.Content = "Dauer: " + DataSetHelper.GetTimeString(ElapsedPracticeTime);
       // A practice with one field counts sounds, otherwise words.
       lblWordsCount.Content = string.Format("Anzahl der gelesenen {0}: {1}", (Practice != null && Practice.NumberOfFields == 1) ? "Laute" : "Wörter", WordCount);
@@ -229,7 +230,7 @@ namespace Ixrero.Lesen.Views
       {
         lblWoodenSign.Content = string.Empty;
       }
-      resultImage.Margin = new Thickness(ActualWidth / 2, resultImage.Margin.Top, resultImage.Margin.Right, resultImage.Margin.Bottom);
+      resultImage.Margin = new Thickness(ActualWidth / 2 + 50, resultImage.Margin.Top, resultImage.Margin.Right, resultImage.Margin.Bottom);
       animationCount = 0;
       animationIndex = 0;
       // Frames play back and forth (1,2,3,2,1,4,5,4); entries may repeat because only the index

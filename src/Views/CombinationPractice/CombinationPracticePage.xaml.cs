@@ -88,11 +88,12 @@ namespace Ixrero.Lesen.Views.CombinationPractice
             // zeichenfolgen einlesen
             var x = DataSetHelper.GetAppSettingIfExists("CombinedLetterString", AppSettings.GetInstance().Settings.PracticeSettings.CombinedLetterString, dataProvider).First().Split(';').ToList();
             // The setting has four ';'-separated parts in the order clusters, vowels, consonants,
-            // syllables, each a ','-separated list. Fewer than four parts throws here.
-            var settingClusters = x[0].Split(',').ToList();
-            var settingVocals = x[1].Split(',').ToList();
-            var settingConsonants = x[2].Split(',').ToList();
-            var settingSyllables = x[3].Split(',').ToList();
+            // syllables, each a ','-separated list. Fewer than four parts throws here. Empty
+            // entries, such as from a trailing comma, are dropped.
+            var settingClusters = x[0].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingVocals = x[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingConsonants = x[2].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingSyllables = x[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             if (Child != null && !Child.IsCombinationPracticeLettersNull() && !string.IsNullOrEmpty(Child.CombinationPracticeLetters))
             {
@@ -259,8 +260,9 @@ namespace Ixrero.Lesen.Views.CombinationPractice
             var fieldName = GetFieldName(field);
             this.SetFieldValue(field, fieldName);
             // Example: PracticeTime -20 ends the practice on the 20th replacement. The values
-            // shown at the start are not counted.
-            if (PracticeTime < 0 && this.wordsCount >= Math.Abs(PracticeTime))
+            // shown at the start are not counted. Only reaching the limit ends it, so a key
+            // pressed before the result page shows does not open a second one.
+            if (PracticeTime < 0 && this.wordsCount == Math.Abs(PracticeTime))
             {
                 // Elapsed time is stored in whole seconds.
                 this.OpenPracticeResultPage(Convert.ToInt32((DateTime.Now - startTime).TotalSeconds));

@@ -153,6 +153,11 @@ namespace Ixrero.Lesen.Views.LetterPractice
                         seLetters.Value = Child.LetterPracticeNrOfLetters;
                     }
                 }
+                else if (letterList.Count < 8)
+                {
+                    // With no stored count, the default of 8 is lowered as it is without a child.
+                    seLetters.Value = letterList.Count;
+                }
                 // The mapping is null → "gemischt" (2), true → "groß" (1), false → "klein" (0). It
                 // must match GetCbFirstLetterValue.
                 cbFirstLetter.SelectedIndex = Child.IsLetterPracticeFirstUpperNull() ? 2 : Child.LetterPracticeFirstUpper ? 1 : 0;

@@ -242,8 +242,10 @@ namespace Ixrero.Lesen.Views.LetterPractice
             this.SetFieldValue(field, fieldName);
 
             // A negative PracticeTime is a word limit: -20 ends the session after 20 new values. A
-            // positive one is minutes on the timer. Zero ends only by cancel.
-            if (this.PracticeTime < 0 && this.WordsCount >= Math.Abs(this.PracticeTime))
+            // positive one is minutes on the timer. Zero ends only by cancel. Only reaching the
+            // limit ends it, so a key pressed before the result page shows does not open a second
+            // one.
+            if (this.PracticeTime < 0 && this.WordsCount == Math.Abs(this.PracticeTime))
             {
                 // Convert.ToInt32 rounds to the nearest even number, so 12.5 s is stored as 12.
                 this.OpenPracticeResultPage(Convert.ToInt32((DateTime.Now - this.startTime).TotalSeconds));
@@ -262,18 +264,19 @@ namespace Ixrero.Lesen.Views.LetterPractice
                 || (!IsFirstField(field) && this.Practice.NumberOfFields > 1 && this.onlyStartingLetterList.Contains(letters[index]))
                 || !AreAllCombinationsAllowed(field, letters[index])); i++)
             {
-                if (index == 0)
+                // Each reroll steps to the next letter and wraps after the last, so every letter
+                // is tried once.
+                if (index == letters.Count - 1)
                 {
-                    index++;
+                    index = 0;
                 }
                 else
                 {
-                    index--;
+                    index++;
                 }
                 
             }
-            // With a one-letter list, a single reroll moves index from 0 to 1, which is out of
-            // range; this clamp brings it back to 0.
+            // The rerolls keep index within the list, so this clamp does not change it.
             if (index >= letters.Count)
                 index = letters.Count - 1;
             var letter = letters[index];

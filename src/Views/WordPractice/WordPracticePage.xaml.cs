@@ -112,11 +112,10 @@ namespace Ixrero.Lesen.Views.WordPractice
         PracticeRow.Fibel = Fibel.Name;
         PracticeRow.Configuration = "Wortübung";
         var wordLists = string.Join(", ", WordList.Select(w => w.Name));
-        // Caps the stored list names at 100 characters: 97 kept plus "...".
-        wordLists = wordLists.Substring(0, System.Math.Min(97, wordLists.Length));
-        if (wordLists.Length == 97)
+        // Caps the stored list names at 100 characters: longer names keep 97 plus "...".
+        if (wordLists.Length > 97)
         {
-          wordLists += "...";
+          wordLists = wordLists.Substring(0, 97) + "...";
         }
         PracticeRow.LetterCount = wordLists;
         dataProvider.Update();
@@ -156,8 +155,9 @@ namespace Ixrero.Lesen.Views.WordPractice
       wordsCount++;
       SetFieldValue();
       // A negative PracticeTime is a word limit rather than minutes, e.g. -20 ends after 20
-      // advances; zero sets no limit, so only Beenden ends it.
-      if (PracticeTime < 0 && wordsCount >= System.Math.Abs(PracticeTime))
+      // advances; zero sets no limit, so only Beenden ends it. Only reaching the limit ends it, so
+      // a key pressed before the result page shows does not open a second one.
+      if (PracticeTime < 0 && wordsCount == System.Math.Abs(PracticeTime))
       {
         OpenPracticeResultPage(System.Convert.ToInt32((System.DateTime.Now - startTime).TotalSeconds));
       }
