@@ -227,8 +227,9 @@ namespace Ixrero.Lesen.Views
                     var stream = (System.IO.FileStream)openFileDialog.OpenFile();
                     var dataSet = new Data.SQLiteDataSet();
                     // DTDs are prohibited and no resolver is set. A file containing a DTD
-                    // therefore throws and ends in the catch below.
-                    using (var reader = System.Xml.XmlReader.Create(stream, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null }))
+                    // therefore throws and ends in the catch below. Disposing the reader closes
+                    // the file, also when reading throws.
+                    using (var reader = System.Xml.XmlReader.Create(stream, new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null, CloseInput = true }))
                     {
                         dataSet.ReadXml(reader);
                     }
@@ -250,6 +251,11 @@ namespace Ixrero.Lesen.Views
                             // The lists are held until save, where each is copied into a new row
                             // linked to the saved primer.
                             this.ImportedWordLists = dataSet.WordList.ToList();
+                        }
+                        else
+                        {
+                            // Lists kept from an earlier import are dropped with it.
+                            this.ImportedWordLists = null;
                         }
                     }
                     else
@@ -300,9 +306,10 @@ namespace Ixrero.Lesen.Views
 
             if (showDialog != null && showDialog.Value && !string.IsNullOrEmpty(saveFileDialog.FileName))
             {
-                var stream = (System.IO.FileStream)saveFileDialog.OpenFile();
-                dataSet.WriteXml(stream);
-                stream.Close();
+                using (var stream = (System.IO.FileStream)saveFileDialog.OpenFile())
+                {
+                    dataSet.WriteXml(stream);
+                }
             }
         }
 
@@ -502,21 +509,22 @@ namespace Ixrero.Lesen.Views
         }
 
         /// <summary>
-        /// The new letter is highlighted. The previously marked one is recolored from its current
-        /// content, so edits typed into it take effect in its color here.
+        /// The new letter is highlighted. The previously marked one, unless it is the same, is
+        /// recolored from its current content, so edits typed into it take effect in its color
+        /// here.
         /// </summary>
         private void MarkLetter(Label letter)
         {
             letter.Background = new SolidColorBrush { Color = Color.FromArgb(255, 220, 23, 70) };
-            if (this.markedLetter != null)
+            if (this.markedLetter != null && this.markedLetter != letter)
             {
                 var markedLetterStr = this.markedLetter.Content as string;
                 if (markedLetterStr != null)
                 {
                     // Empty content gives white, a vocal gives blue, and anything else gives
-                    // green.
-                    var type = string.IsNullOrEmpty(markedLetterStr.ToLowerInvariant()) ? LetterType.None :
-                                                    this.vocalList.Contains(markedLetterStr.ToLowerInvariant()) ? LetterType.Vocal : LetterType.Consonant;
+                    // green. Vocals are looked up as in SetFibel.
+                    var type = string.IsNullOrEmpty(markedLetterStr) ? LetterType.None :
+                                                    this.vocalList.Contains(markedLetterStr) ? LetterType.Vocal : LetterType.Consonant;
 
                     this.markedLetter.Background = this.GetLetterBackground(type);
                 }

@@ -455,8 +455,8 @@ namespace Ixrero.Lesen.Views
                 var stream = (FileStream) dialog.OpenFile();
                 var importSet = new SQLiteDataSet();
                 // DTDs are rejected and no external resources are resolved while reading the
-                // imported file.
-                var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+                // imported file. Disposing the reader closes the file, also when reading throws.
+                var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, CloseInput = true };
                 using (XmlReader xmlReader = XmlReader.Create(stream, settings))
                 {
                     importSet.ReadXml(xmlReader);

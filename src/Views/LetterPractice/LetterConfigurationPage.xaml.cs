@@ -114,14 +114,14 @@ namespace Ixrero.Lesen.Views.LetterPractice
 
     private void MarkLetter(Label letter)
     {
-      // Deselecting restores the vowel or consonant colour, looked up by the lower-cased letter.
+      // Deselecting restores the vowel or consonant colour, looked up by the letter as SetFibel
+      // does.
       if (letter.Background.ToSolidColorBrush().Color.R == 220)
       {
         var content = (letter.Content as string);
         if (content != null)
         {
-          var value = content.ToLowerInvariant();
-          letter.Background = GetLetterBackground(vocalList.Contains(value)
+          letter.Background = GetLetterBackground(vocalList.Contains(content)
                                                     ? LetterType.Vocal
                                                     : LetterType.Consonant);
         }

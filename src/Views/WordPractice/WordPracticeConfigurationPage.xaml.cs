@@ -253,7 +253,11 @@ namespace Ixrero.Lesen.Views.WordPractice
           var file = (FileStream)openFileDialog.OpenFile();
 
           var dataSet = new SQLiteDataSet();
-          dataSet.ReadXml(file);
+          // The file is closed also when reading throws.
+          using (file)
+          {
+            dataSet.ReadXml(file);
+          }
           
           // Only the first word list in the file is used. Any others are ignored.
           var wordListRow = dataSet.WordList.FirstOrDefault();
@@ -307,9 +311,10 @@ namespace Ixrero.Lesen.Views.WordPractice
       var result = sfd.ShowDialog();
       if (result.HasValue && result.Value && !string.IsNullOrEmpty(sfd.FileName))
       {
-        var file = (FileStream)sfd.OpenFile();
-        dataSet.WordList.WriteXml(file);
-        file.Close();
+        using (var file = (FileStream)sfd.OpenFile())
+        {
+          dataSet.WordList.WriteXml(file);
+        }
       }
     }
 
@@ -393,14 +398,15 @@ namespace Ixrero.Lesen.Views.WordPractice
     }
 
     /// <summary>
-    /// Marks a tile, resets the previous one to white and loads the tile's text for editing.
+    /// Marks a tile, resets the previous one, unless it is the same, to white and loads the
+    /// tile's text for editing.
     /// </summary>
     private void MarkWord(Label word)
     {
       // Mark selected
       word.Background = new SolidColorBrush {Color = Color.FromArgb(255, 220, 23, 70)};
       // Unmark last selected
-      if (markedWord != null)
+      if (markedWord != null && markedWord != word)
       {
         markedWord.Background = new SolidColorBrush {Color = Color.FromArgb(255, 255, 255, 255)};
       }

@@ -633,8 +633,12 @@ namespace Ixrero.Lesen.Views.WordPractice
                     var importStream = (FileStream)wordListFileDialog.OpenFile();
                     var wordListDataSet = new SQLiteDataSet();
                     // DTD processing is prohibited and no resolver is set, so the file cannot pull
-                    // in external content.
-                    wordListDataSet.ReadXml(XmlReader.Create(importStream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }));
+                    // in external content. Disposing the reader closes the file, also when reading
+                    // throws.
+                    using (var reader = XmlReader.Create(importStream, new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, CloseInput = true }))
+                    {
+                        wordListDataSet.ReadXml(reader);
+                    }
                     // Only the first word list in the file is imported.
                     var wordListRow = wordListDataSet.WordList.FirstOrDefault();
                     if (wordListRow != null)
