@@ -74,31 +74,33 @@ namespace Ixrero.Lesen.Utils
         }
 
         /// <summary>
-        /// A window counts as off-screen once its centre passes the right or bottom edge; it is
-        /// then moved so that it touches that edge. Example: screen height 1080, height 600, top
-        /// 900: 900 + 300 &gt; 1080, so the top becomes 480. Negative values are set to 0 last, so
-        /// the top-left corner stays visible.
+        /// A window counts as off-screen once its centre passes the right or bottom edge of the
+        /// virtual screen, which spans all monitors; it is then moved so that it touches that
+        /// edge. Example: virtual screen top 0, height 1080, window height 600, top 900: 900 + 300
+        /// &gt; 1080, so the top becomes 480. Values before the virtual screen's top or left edge,
+        /// which is negative for a monitor left of or above the primary one, are set to that edge
+        /// last, so the top-left corner stays visible.
         /// </summary>
         private void MoveIntoView()
         {
-            if (this.WindowTop + (this.WindowHeight / 2) > SystemParameters.VirtualScreenHeight)
+            if (this.WindowTop + (this.WindowHeight / 2) > SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight)
             {
-                this.WindowTop = SystemParameters.VirtualScreenHeight - this.WindowHeight;
+                this.WindowTop = SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight - this.WindowHeight;
             }
 
-            if (this.WindowLeft + (this.WindowWidth / 2) > SystemParameters.VirtualScreenWidth)
+            if (this.WindowLeft + (this.WindowWidth / 2) > SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth)
             {
-                this.WindowLeft = SystemParameters.VirtualScreenWidth - this.WindowWidth;
+                this.WindowLeft = SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth - this.WindowWidth;
             }
 
-            if (this.WindowTop < 0)
+            if (this.WindowTop < SystemParameters.VirtualScreenTop)
             {
-                this.WindowTop = 0;
+                this.WindowTop = SystemParameters.VirtualScreenTop;
             }
 
-            if (this.WindowLeft < 0)
+            if (this.WindowLeft < SystemParameters.VirtualScreenLeft)
             {
-                this.WindowLeft = 0;
+                this.WindowLeft = SystemParameters.VirtualScreenLeft;
             }
         }
 
