@@ -276,9 +276,6 @@ namespace Ixrero.Lesen.Views.LetterPractice
                 }
                 
             }
-            // The rerolls keep index within the list, so this clamp does not change it.
-            if (index >= letters.Count)
-                index = letters.Count - 1;
             var letter = letters[index];
             // true always capitalizes the first field, null decides by coin flip, false never
             // does. Letters in notUpperCaseLetterList stay lowercase.

@@ -112,7 +112,7 @@ namespace Ixrero.Lesen.Views.WordPractice
         PracticeRow.Fibel = Fibel.Name;
         PracticeRow.Configuration = "Wortübung";
         var wordLists = string.Join(", ", WordList.Select(w => w.Name));
-        // Caps the stored list names at 100 characters: longer names keep 97 plus "...".
+        // Caps the stored list names at 100 characters: names over 97 keep 97 plus "...".
         if (wordLists.Length > 97)
         {
           wordLists = wordLists.Substring(0, 97) + "...";
