@@ -56,10 +56,10 @@ namespace Ixrero.Lesen.Views.CombinationPractice
             InitializeComponent();
             dataProvider = DataProviderSQLite.GetInstance();
             wordsCount = 0;
-            Loaded += PracticePage_Loaded;
+            Loaded += CombinationPracticePage_Loaded;
         }
 
-        private void PracticePage_Loaded(object sender, RoutedEventArgs e)
+        private void CombinationPracticePage_Loaded(object sender, RoutedEventArgs e)
         {
             Log.Debug("PracticePage loaded.");
 

@@ -37,13 +37,13 @@ namespace Ixrero.Lesen.Views.LetterPractice
       dataProvider = DataProviderSQLite.GetInstance();
       vocalList = AppSettings.GetInstance().Settings.PracticeSettings.VocalList;
 
-      Loaded += FibelConfigurationPage_Loaded;
+      Loaded += LetterConfigurationPage_Loaded;
     }
 
     public FibelRow Fibel { get; set; }
     public ChildRow Child { get; set; }
 
-    private void FibelConfigurationPage_Loaded(object sender, RoutedEventArgs e)
+    private void LetterConfigurationPage_Loaded(object sender, RoutedEventArgs e)
     {
       Log.Debug("FibelConfigurationPage loaded.");
       //// Schriftart

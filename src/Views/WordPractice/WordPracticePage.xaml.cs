@@ -38,7 +38,7 @@ namespace Ixrero.Lesen.Views.WordPractice
       InitializeComponent();
       dataProvider = DataProviderSQLite.GetInstance();
 
-      Loaded += PracticePage_Loaded;
+      Loaded += WordPracticePage_Loaded;
     }
 
     public IEnumerable<WordListRow> WordList { get; set; }
@@ -49,7 +49,7 @@ namespace Ixrero.Lesen.Views.WordPractice
     public bool IsBeginner { get; set; }
     public bool ShowAnimation { get; set; }
 
-    private void PracticePage_Loaded(object sender, RoutedEventArgs e)
+    private void WordPracticePage_Loaded(object sender, RoutedEventArgs e)
     {
       Log.Debug("WordPracticePage loaded.");
       lblSubTitle.Content = Fibel.Name;
