@@ -356,14 +356,14 @@ namespace Ixrero.Lesen.Views
                     // not found by this ordinal search.
                     if (letter.ToLower().Equals("c"))
                     {
-                        var x = standardWord.IndexOf("c", StringComparison.Ordinal);
-                        if (x > -1 && standardWord.Length > x + 1)
+                        var position = standardWord.IndexOf("c", StringComparison.Ordinal);
+                        if (position > -1 && standardWord.Length > position + 1)
                         {
-                            if (standardWord[x + 1].Equals('h'))
+                            if (standardWord[position + 1].Equals('h'))
                             {
                                 continue;
                             }
-                            if (standardWord[x + 1].Equals('k'))
+                            if (standardWord[position + 1].Equals('k'))
                             {
                                 continue;
                             }
@@ -373,8 +373,8 @@ namespace Ixrero.Lesen.Views
                     {
                         // A "ch" does not count when its first occurrence is preceded by "s", as
                         // in "sch".
-                        var x = standardWord.IndexOf("ch", StringComparison.OrdinalIgnoreCase);
-                        if (x > 0 && standardWord.ToLower()[x - 1].Equals('s'))
+                        var position = standardWord.IndexOf("ch", StringComparison.OrdinalIgnoreCase);
+                        if (position > 0 && standardWord.ToLower()[position - 1].Equals('s'))
                         {
                             continue;
                         }
@@ -382,8 +382,8 @@ namespace Ixrero.Lesen.Views
                     else if (letter.ToLower().Equals("h"))
                     {
                         // An "h" does not count when its first occurrence directly follows a "c".
-                        var x = standardWord.IndexOf("h", StringComparison.OrdinalIgnoreCase);
-                        if (x > 0 && standardWord.ToLower()[x - 1].Equals('c'))
+                        var position = standardWord.IndexOf("h", StringComparison.OrdinalIgnoreCase);
+                        if (position > 0 && standardWord.ToLower()[position - 1].Equals('c'))
                         {
                             continue;
                         }
@@ -392,8 +392,8 @@ namespace Ixrero.Lesen.Views
                     {
                         // An "st" counts only when its first occurrence starts the word. "Stein"
                         // counts it and "Post" does not.
-                        var x = standardWord.IndexOf("st", StringComparison.OrdinalIgnoreCase);
-                        if (x > 0)
+                        var position = standardWord.IndexOf("st", StringComparison.OrdinalIgnoreCase);
+                        if (position > 0)
                         {
                             continue;
                         }

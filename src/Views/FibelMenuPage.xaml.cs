@@ -74,13 +74,13 @@ namespace Ixrero.Lesen.Views
 
             lblChild.Content = Child != null ? Child.GetFullName() : string.Empty;
 
-            bool newchildbutton= false;
+            bool canAddFibel= false;
             App app = Application.Current as App;
             if (app != null)
             {
                 // A negative limit means unlimited Fibel configurations. With a limit of 3 and 3
                 // stored Fibel rows, no add tile is offered and import is hidden.
-                newchildbutton = app.FeatureSet.NumberOfFibelConfigurations < 0 ||
+                canAddFibel = app.FeatureSet.NumberOfFibelConfigurations < 0 ||
                     dataProvider.IxreroDataSet.Fibel.Count < app.FeatureSet.NumberOfFibelConfigurations;
                 tbHelp.Text = app.FeatureSet.Name.Equals("Testversion") ?
                     Properties.Resources.FibelMenuPage_HelpDemo :
@@ -88,7 +88,7 @@ namespace Ixrero.Lesen.Views
             }
 
             // Hidden keeps the button's space, so the request button does not shift position.
-            btnImport.Visibility = newchildbutton ? Visibility.Visible : Visibility.Hidden;
+            btnImport.Visibility = canAddFibel ? Visibility.Visible : Visibility.Hidden;
 
             List<Tile> tileList = GetTileList();
             if (initialTileList == null)
@@ -112,7 +112,7 @@ namespace Ixrero.Lesen.Views
             }
 
             // With an add tile, slot 0 is reserved for it and the Fibel rows start at slot 1.
-            int i = newchildbutton ? 1 : 0;
+            int i = canAddFibel ? 1 : 0;
             foreach (SQLiteDataSet.FibelRow row in dataProvider.IxreroDataSet.Fibel.OrderBy(f => f.Name).ToList())
             {
                 CreateNewTile(i, tileList);
@@ -136,7 +136,7 @@ namespace Ixrero.Lesen.Views
             // left out.
             tileLayoutControl.Children.Clear();
 
-            if (newchildbutton)
+            if (canAddFibel)
             {
                 Tile newFibelTile = tileList[0];
                 tileLayoutControl.Children.Add(newFibelTile);
@@ -299,7 +299,7 @@ namespace Ixrero.Lesen.Views
 
             // fibel stays null when the tile's Tag matches no row. The chosen Fibel is stored on
             // the child only when both are present.
-            SQLiteDataSet.FibelRow fibel = dataProvider.IxreroDataSet.Fibel.FirstOrDefault(list => list.ObjId == fibelId);
+            SQLiteDataSet.FibelRow fibel = dataProvider.IxreroDataSet.Fibel.FirstOrDefault(f => f.ObjId == fibelId);
             if (fibel != null && Child != null)
             {
                 Child.FibelRow = fibel;

@@ -121,7 +121,7 @@ namespace Ixrero.Lesen.Views.CombinationPractice
                 return;
             // The tile's Tag must equal the Config of an entry in the practice list.
             var practiceConfig = tile.Tag.ToString();
-            var practice = Utils.AppSettings.GetInstance().Settings.PracticeSettings.PracticeList.FirstOrDefault(practice1 => practice1.Config.Equals(practiceConfig));
+            var practice = Utils.AppSettings.GetInstance().Settings.PracticeSettings.PracticeList.FirstOrDefault(p => p.Config.Equals(practiceConfig));
             if (practice != null)
             {
                 if (this.Child != null)

@@ -86,33 +86,33 @@ namespace Ixrero.Lesen.Views.CombinationPractice
             this.lblField4.FontSize = fontSize;
 
             // zeichenfolgen einlesen
-            var x = DataSetHelper.GetAppSettingIfExists("CombinedLetterString", AppSettings.GetInstance().Settings.PracticeSettings.CombinedLetterString, dataProvider).First().Split(';').ToList();
+            var combinedLetters = DataSetHelper.GetAppSettingIfExists("CombinedLetterString", AppSettings.GetInstance().Settings.PracticeSettings.CombinedLetterString, dataProvider).First().Split(';').ToList();
             // The setting has four ';'-separated parts in the order clusters, vowels, consonants,
             // syllables, each a ','-separated list. Fewer than four parts throws here. Empty
             // entries, such as from a trailing comma, are dropped.
-            var settingClusters = x[0].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            var settingVocals = x[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            var settingConsonants = x[2].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            var settingSyllables = x[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingClusters = combinedLetters[0].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingVocals = combinedLetters[1].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingConsonants = combinedLetters[2].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            var settingSyllables = combinedLetters[3].Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
             if (Child != null && !Child.IsCombinationPracticeLettersNull() && !string.IsNullOrEmpty(Child.CombinationPracticeLetters))
             {
                 // Zeichenfolgen dieses Kindes aus der DB lesen:
-                var settings = Child.CombinationPracticeLetters.Split(';').ToList();
+                var childLetters = Child.CombinationPracticeLetters.Split(';').ToList();
 
-                clusters = settings[0].Split(',').ToList();
+                clusters = childLetters[0].Split(',').ToList();
                 // Only entries still present in the general setting survive, so entries removed
                 // from the setting drop out for every child. If nothing overlaps, the list can end
                 // up empty and the field stays blank.
                 clusters.RemoveAll(l => !settingClusters.Contains(l));
 
-                vocals = settings[1].Split(',').ToList();
+                vocals = childLetters[1].Split(',').ToList();
                 vocals.RemoveAll(l => !settingVocals.Contains(l));
 
-                consonants = settings[2].Split(',').ToList();
+                consonants = childLetters[2].Split(',').ToList();
                 consonants.RemoveAll(l => !settingConsonants.Contains(l));
 
-                syllables = settings[3].Split(',').ToList();
+                syllables = childLetters[3].Split(',').ToList();
                 syllables.RemoveAll(l => !settingSyllables.Contains(l));
             }
             else

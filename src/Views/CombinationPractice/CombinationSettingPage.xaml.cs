@@ -227,7 +227,7 @@ namespace Ixrero.Lesen.Views.CombinationPractice
         /// </summary>
         private Label AddLetter(string content, DevExpress.Xpf.LayoutControl.FlowLayoutControl control)
         {
-            var borderHeader = new Label
+            var letter = new Label
             {
                 Height = 30,
                 Width = 50,
@@ -247,10 +247,10 @@ namespace Ixrero.Lesen.Views.CombinationPractice
                 FontFamily = fontFamily,
                 Cursor = Cursors.Hand
             };
-            borderHeader.MouseLeftButtonDown += Letter_Click;
+            letter.MouseLeftButtonDown += Letter_Click;
 
-            control.Children.Add(borderHeader);
-            return borderHeader;
+            control.Children.Add(letter);
+            return letter;
         }
 
         private void SetLetters()

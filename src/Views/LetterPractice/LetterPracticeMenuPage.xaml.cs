@@ -234,7 +234,7 @@ namespace Ixrero.Lesen.Views.LetterPractice
             {
                 // A tile's Tag must equal the Config of a Practice entry, otherwise a message is
                 // shown.
-                Practice practice = practiceList.FirstOrDefault(practice1 => practice1.Config.Equals(practiceConfig));
+                Practice practice = practiceList.FirstOrDefault(p => p.Config.Equals(practiceConfig));
                 if (practice != null)
                 {
                     if (Child != null)

@@ -140,7 +140,7 @@ namespace Ixrero.Lesen.Views.WordPractice
         wordListRow.This2Fibel = (long)cbeFibel.EditValue;
       }
 
-      var warningBuilder = new List<string>();
+      var warnings = new List<string>();
 
       // Tiles left empty are dropped here, so they never count toward the limits below and are
       // never saved.
@@ -164,15 +164,15 @@ namespace Ixrero.Lesen.Views.WordPractice
       var doubleWords = words.GroupBy(x => x).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
       if (doubleWords.Count > 0)
       {
-        warningBuilder.Add(Properties.Resources.WordPracticeConfigurationPage_Warning_DoubleWords + string.Join(", ", doubleWords));
+        warnings.Add(Properties.Resources.WordPracticeConfigurationPage_Warning_DoubleWords + string.Join(", ", doubleWords));
       }
 
       // Any word with a non-letter, such as a digit, hyphen or space, adds its own warning line.
-      warningBuilder.AddRange(words.Where(word => !word.All(char.IsLetter)).Select(word => Properties.Resources.WordPracticeConfigurationPage_Warning_Irregular + word));
+      warnings.AddRange(words.Where(word => !word.All(char.IsLetter)).Select(word => Properties.Resources.WordPracticeConfigurationPage_Warning_Irregular + word));
 
       // Warnings block saving only if the user answers No. With no warnings, saving goes ahead
       // without asking.
-      if (warningBuilder.Count > 0 && MessageBox.Show(string.Join("\r\n", warningBuilder) + Properties.Resources.FibelConfigurationPage_Warning_Save, "Warnung", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
+      if (warnings.Count > 0 && MessageBox.Show(string.Join("\r\n", warnings) + Properties.Resources.FibelConfigurationPage_Warning_Save, "Warnung", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
       {
         return;
       }

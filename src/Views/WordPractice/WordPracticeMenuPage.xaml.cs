@@ -457,8 +457,8 @@ namespace Ixrero.Lesen.Views.WordPractice
             var tileList = this.GetTileList();
             // This sequence is evaluated lazily against tileList. Placeholder tags of -1 match no
             // list id.
-            var wordListId = tileList.Where(t => t.IsChecked).Select(t => t.Tag as long?);
-            var wordLists = dataProvider.IxreroDataSet.WordList.Where(list => wordListId.Contains(list.ObjId)).ToList();
+            var wordListIds = tileList.Where(t => t.IsChecked).Select(t => t.Tag as long?);
+            var wordLists = dataProvider.IxreroDataSet.WordList.Where(list => wordListIds.Contains(list.ObjId)).ToList();
 
             // save selection state in DB
             if (Child != null)
