@@ -224,7 +224,7 @@ namespace Ixrero.Lesen.Views
             {
                 try
                 {
-                    var stream = (System.IO.FileStream)openFileDialog.OpenFile();
+                    var stream = openFileDialog.OpenFile();
                     var dataSet = new Data.SQLiteDataSet();
                     // DTDs are prohibited and no resolver is set. A file containing a DTD
                     // therefore throws and ends in the catch below. Disposing the reader closes
@@ -306,7 +306,7 @@ namespace Ixrero.Lesen.Views
 
             if (showDialog != null && showDialog.Value && !string.IsNullOrEmpty(saveFileDialog.FileName))
             {
-                using (var stream = (System.IO.FileStream)saveFileDialog.OpenFile())
+                using (var stream = saveFileDialog.OpenFile())
                 {
                     dataSet.WriteXml(stream);
                 }
@@ -540,7 +540,7 @@ namespace Ixrero.Lesen.Views
         {
             var letter = new Label { Height = 30, Width = 50, Content = content, Background = this.GetLetterBackground(type), BorderBrush = new SolidColorBrush { Color = Color.FromArgb(255, 0, 0, 0) },
                                                 BorderThickness = new Thickness(1), VerticalContentAlignment = VerticalAlignment.Center, HorizontalContentAlignment = HorizontalAlignment.Center,
-                                                FontSize = (double)this.fontSize, FontFamily = this.fontFamily, Cursor = Cursors.Hand};
+                                                FontSize = this.fontSize, FontFamily = this.fontFamily, Cursor = Cursors.Hand};
 
             letter.MouseLeftButtonDown += Letter_Click;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -452,7 +451,7 @@ namespace Ixrero.Lesen.Views
 
             try
             {
-                var stream = (FileStream) dialog.OpenFile();
+                var stream = dialog.OpenFile();
                 var importSet = new SQLiteDataSet();
                 // DTDs are rejected and no external resources are resolved while reading the
                 // imported file. Disposing the reader closes the file, also when reading throws.

@@ -25,12 +25,12 @@ namespace Ixrero.Lesen.Views
         public FontConfigurationPage()
         {
             this.InitializeComponent();
-            this.Loaded += new RoutedEventHandler(this.FontConfigurationPage_Loaded);
+            this.Loaded += this.FontConfigurationPage_Loaded;
         }
 
         private void FontConfigurationPage_Loaded(object sender, RoutedEventArgs e)
         {
-            Log.Debug((object)"PracticePage loaded.");
+            Log.Debug("PracticePage loaded.");
 
             this.consonants = new List<string>
             {

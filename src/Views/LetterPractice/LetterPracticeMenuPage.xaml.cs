@@ -335,7 +335,7 @@ namespace Ixrero.Lesen.Views.LetterPractice
             {
                 // Only tiles not starting with "1" are shown again. The "1-x" tiles keep the
                 // visibility set from SingleLetterPractice in Page_Loaded.
-                tileLayoutControl.Children.OfType<Tile>().ToList().Where(
+                tileLayoutControl.Children.OfType<Tile>().Where(
                     t => !t.Tag.ToString().StartsWith("1"))
                     .ToList()
                     .ForEach(t => t.Visibility = Visibility.Visible);

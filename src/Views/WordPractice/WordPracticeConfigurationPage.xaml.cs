@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -216,9 +215,8 @@ namespace Ixrero.Lesen.Views.WordPractice
       {
         foreach (FullNamedComboItem item in selectedItems)
         {
-          var currentItem = item;
           // First throws if a checked child is no longer in the data set.
-          var child = dataProvider.IxreroDataSet.Child.First(c => c.ObjId == currentItem.ObjId);
+          var child = dataProvider.IxreroDataSet.Child.First(c => c.ObjId == item.ObjId);
 
           var mapping = dataProvider.IxreroDataSet.Child2WordList.NewChild2WordListRow();
           mapping.This2Child = child.ObjId;
@@ -250,7 +248,7 @@ namespace Ixrero.Lesen.Views.WordPractice
       {
         try
         {
-          var file = (FileStream)openFileDialog.OpenFile();
+          var file = openFileDialog.OpenFile();
 
           var dataSet = new SQLiteDataSet();
           // The file is closed also when reading throws.
@@ -311,7 +309,7 @@ namespace Ixrero.Lesen.Views.WordPractice
       var result = sfd.ShowDialog();
       if (result.HasValue && result.Value && !string.IsNullOrEmpty(sfd.FileName))
       {
-        using (var file = (FileStream)sfd.OpenFile())
+        using (var file = sfd.OpenFile())
         {
           dataSet.WordList.WriteXml(file);
         }

@@ -11,7 +11,6 @@ using DevExpress.Xpf.LayoutControl;
 using System.Xml;
 using Ixrero.Lesen.Utils;
 using Microsoft.Win32;
-using System.IO;
 using DevExpress.Xpf.Editors;
 
 namespace Ixrero.Lesen.Views.WordPractice
@@ -630,7 +629,7 @@ namespace Ixrero.Lesen.Views.WordPractice
                 // try to read the the picked word list file
                 try
                 {
-                    var importStream = (FileStream)wordListFileDialog.OpenFile();
+                    var importStream = wordListFileDialog.OpenFile();
                     var wordListDataSet = new SQLiteDataSet();
                     // DTD processing is prohibited and no resolver is set, so the file cannot pull
                     // in external content. Disposing the reader closes the file, also when reading
